@@ -1,0 +1,269 @@
+using BrisaLio.Model;
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Windows;
+
+namespace BrisaLio.VM
+{
+    public class FileDownloadWorker :ViewModelBaseClass
+    {
+        #region EventDefinition
+        /// <summary>
+        /// Ez frissíti a progresbart
+        /// </summary>
+        private BackgroundWorker backgroundWorker1;
+
+        public event EventHandler DownLoadSuccesEvent;
+
+        public event EventHandler ErrorEvent;
+        #endregion
+
+        #region Init metodus
+        public FileDownloadWorker()
+        {
+            //BeckGroundworker Init
+            backgroundWorker1 = new BackgroundWorker();
+            this.backgroundWorker1.DoWork +=
+                new DoWorkEventHandler(backgroundWorker1_DoWork);
+            this.backgroundWorker1.RunWorkerCompleted +=
+                new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+        }
+        #endregion
+
+        #region Objektum-dobozolt változok
+
+        private bool _isBusy;
+        private int _progressBarValue;
+        private bool _isDownloadSucces;
+        private bool _isDownloadError;
+        private UpdatedProgram _localUpdateProgram;
+
+        #endregion
+
+
+        #region getter és setterek
+
+        /// <summary>
+        /// Ez adja, visza hogy mukodik - e a workerjünk
+        /// </summary>
+        public bool isBusy
+        {
+            get
+            {
+                return _isBusy;
+            }
+
+            set
+            {
+                _isBusy = value;
+                OnPropertyChanged("isBusy");
+            }
+        }
+
+        /// <summary>
+        /// Progressbar ertekenek visszaadasa
+        /// </summary>
+        public int ProgresBarValue
+        {
+            get
+            {
+                return _progressBarValue;
+            }
+
+            set
+            {
+                _progressBarValue = value;
+                OnPropertyChanged("ProgresBarValue");
+            }
+        }
+
+
+        /// <summary>
+        /// Visszaadja, hogy sikeres - e volt a letöltés
+        /// </summary>
+        public bool IsDownloadSucces
+        {
+            get
+            {
+                return _isDownloadSucces;
+            }
+
+            set
+            {
+                _isDownloadSucces = value;
+                OnPropertyChanged("IsDownloadSucces");
+                OnPropertyChanged("IsDownloadSuccesVisibility");
+            }
+        }
+
+        /// <summary>
+        /// Visszafelé jelzi, hogy mi legyen a Download Icon láthatósága
+        /// </summary>
+        public Visibility IsDownloadSuccesVisibility
+        {
+            get
+            {
+                if (!_isDownloadSucces)
+                    return Visibility.Hidden;
+                else
+                    return Visibility.Visible;
+            }
+
+            set
+            {
+                _isDownloadSucces = value == Visibility.Visible ? true : false;
+            }
+        }
+
+
+        /// <summary>
+        /// Visszaadja, hogy hibás volt - e a letöltés
+        /// </summary>
+        public bool IsDownloadError
+        {
+            get
+            {
+                return _isDownloadError;
+            }
+
+            set
+            {
+                _isDownloadError = value;
+                OnPropertyChanged("IsDownloadError");
+                OnPropertyChanged("IsDownloadErrorVisibility");
+            }
+        }
+
+        /// <summary>
+        /// Visszafelé jelzi, hogy mi legyen a Download Icon láthatósága
+        /// </summary>
+        public Visibility IsDownloadErrorVisibility
+        {
+            get
+            {
+                if (!_isDownloadError)
+                    return Visibility.Hidden;
+                else
+                    return Visibility.Visible;
+            }
+
+            set
+            {
+                _isDownloadError = value == Visibility.Visible ? true : false;
+            }
+        }
+
+        public UpdatedProgram LocalUpdateProgram
+        {
+            get
+            {
+                return _localUpdateProgram;
+            }
+
+            set
+            {
+                _localUpdateProgram = value;
+                OnPropertyChanged("LocalUpdateProgram");
+            }
+        }
+        #endregion
+
+        #region Metodusok
+
+        /// <summary>
+        /// Download a file from URI to path
+        /// </summary>
+        public void DownloadStart()
+        {
+            if (_localUpdateProgram == null)
+            {
+                if (ErrorEvent != null)
+                    ErrorEvent(this, new System.IO.ErrorEventArgs(new Exception("A nincsen megadva program a tömörítéshez!")));
+                return;
+            }
+
+            this.backgroundWorker1.RunWorkerAsync();
+            isBusy = true;
+        }
+
+
+        #region BackGroundWorker1
+
+        private void backgroundWorker1_DoWork(object sender,
+          DoWorkEventArgs e)
+        {
+            if (!string.IsNullOrEmpty(_localUpdateProgram.ProgramURLPath)
+                && !string.IsNullOrEmpty(_localUpdateProgram.ProgramDownloadedPath))
+            {
+                string fileURL = _localUpdateProgram.ProgramURLPath;
+                string path = _localUpdateProgram.ProgramDownloadedPath;
+
+                Uri fileUri = new Uri(fileURL);
+                try
+                {
+                    HttpWebResponse httpWebResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(fileUri)).GetResponse();
+                    httpWebResponse.Close();
+                    long sourceLength = httpWebResponse.ContentLength;
+
+                    long curLength = 0;
+                    using (WebClient client = new WebClient())
+                    using (Stream source = client.OpenRead(new Uri(fileURL)))
+                    using (Stream destination = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        int byteRead = 0;
+                        byte[] buffer = new byte[sourceLength];
+
+                        while ((byteRead = source.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            destination.Write(buffer, 0, byteRead);
+                            curLength += byteRead;
+                            int percent = (int)((double)curLength / (double)buffer.Length * 100);
+                            ProgresBarValue = percent;
+                        }
+                        destination.Close();
+                        source.Close();
+                    }
+
+
+                }
+                catch (Exception ex)
+                {
+                    ProgresBarValue = 0;
+                    IsDownloadSucces = false;
+                    IsDownloadError = true;
+                    if (ErrorEvent != null)
+                        ErrorEvent(this, new System.IO.ErrorEventArgs(new Exception(ex.Message)));
+                    throw;
+                }
+
+            }
+        }
+
+
+        private void backgroundWorker1_RunWorkerCompleted(object sender,
+            RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error == null)
+            {
+                IsDownloadSucces = true;
+                IsDownloadError = false;
+                ProgresBarValue = 100;
+                if (DownLoadSuccesEvent != null)
+                    DownLoadSuccesEvent(_localUpdateProgram, new EventArgs());
+            }
+            else
+            {
+                IsDownloadSucces = false;
+                IsDownloadError = true;
+                ProgresBarValue = 0;
+            }
+
+            isBusy = false;
+
+        }
+        #endregion
+        #endregion
+    }
+}
