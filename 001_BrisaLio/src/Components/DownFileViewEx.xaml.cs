@@ -70,8 +70,8 @@ namespace FastDown.Components
 
                 switch (Download.State)
                 {
-                    case WebDownload.DownloadState.Connecting:
-                    case WebDownload.DownloadState.Genagaint:
+                    case WebDownload.DownloadState.Waiting:
+                    case WebDownload.DownloadState.Downloading:
                         base._State = DownFileViewState.Downloading;
                         break;
                     case WebDownload.DownloadState.Pause:
@@ -81,8 +81,9 @@ namespace FastDown.Components
                         base._State = DownFileViewState.Finish;
                         StopRefresh();
                         break;
-                    case WebDownload.DownloadState.Stop:
-                    case WebDownload.DownloadState.Error:
+                    case WebDownload.DownloadState.NoJob:
+                    case WebDownload.DownloadState.IOError:
+                    case WebDownload.DownloadState.RequestingServerError:
                         base._State = DownFileViewState.Error;
                         ErroRefresh();
                         break;
@@ -106,8 +107,8 @@ namespace FastDown.Components
 
                 switch (Zip.State)
                 {
-                    case WebDownload.ZipState.Initial:
-                    case WebDownload.ZipState.Zipping:
+                    case WebDownload.ZipState.Waiting:
+                    case WebDownload.ZipState.Ziping:
                         base._State = DownFileViewState.Ziping;
                         break;
 
@@ -115,7 +116,7 @@ namespace FastDown.Components
                         base._State = DownFileViewState.ZipingFinish;
                         StopRefresh();
                         break;
-                    case WebDownload.ZipState.Error:
+                    case WebDownload.ZipState.IOError:
                         base._State = DownFileViewState.Error;
                         ErroRefresh();
                         break;
@@ -136,8 +137,8 @@ namespace FastDown.Components
 
                 switch (UnZip.State)
                 {
-                    case WebDownload.ZipState.Initial:
-                    case WebDownload.ZipState.Zipping:
+                    case WebDownload.ZipState.Waiting:
+                    case WebDownload.ZipState.Ziping:
                         base._State = DownFileViewState.Ziping;
                         break;
 
@@ -145,7 +146,7 @@ namespace FastDown.Components
                         base._State = DownFileViewState.ZipingFinish;
                         StopRefresh();
                         break;
-                    case WebDownload.ZipState.Error:
+                    case WebDownload.ZipState.IOError:
                         base._State = DownFileViewState.Error;
                         ErroRefresh();
                         break;

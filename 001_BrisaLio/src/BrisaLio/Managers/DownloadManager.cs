@@ -56,7 +56,7 @@ namespace BrisaLio.Managers
         {
             lock (listMultiThreadDownloads)
             {
-                if (download.State != DownloadState.COMPLETED)
+                if (download.State != DownloadState.Finish)
                 {
                     listMultiThreadDownloads.Remove(download);
                 }
@@ -66,7 +66,7 @@ namespace BrisaLio.Managers
         {
             lock (listMultiThreadDownloads)
             {
-                if (download.State == DownloadState.COMPLETED)
+                if (download.State == DownloadState.Finish)
                 {
                     download.Pause();
                 }

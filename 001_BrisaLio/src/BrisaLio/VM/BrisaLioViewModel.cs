@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using BrisaLio.View;
 using System.Linq;
 using WebDownload;
 using System.Diagnostics;
