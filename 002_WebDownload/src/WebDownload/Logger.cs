@@ -8,11 +8,11 @@ namespace WebDownload
     {
         static FileStream fs;
 
-        private Logger()
+        static Logger()
         {
             try
             {
-                fs = File.Open("WebDownload.log",FileMode.OpenOrCreate);
+                fs = File.Open("WebDownload.log", FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
                 fs.Seek(0, SeekOrigin.End);
             }
             catch (Exception)
@@ -34,7 +34,15 @@ namespace WebDownload
 
         static void writeFile(string s)
         {
-            Encoding.Default.GetBytes(s);
+            byte[] bytes = Encoding.Default.GetBytes(s);
+            if (fs != null)
+            {
+                lock (fs)
+                {
+                    fs.Write(bytes, 0, bytes.Length);
+                    fs.Flush();
+                }
+            }
         }
 
         public static void log(String msg)

@@ -43,7 +43,7 @@ namespace WebDownload
                     string fileName = (DateTime.Now.ToString("yyyyMMdd")
                         + "_" + folderName + "(" + f.FileVersion + ")"
                         + "_" + DateTime.Now.ToString("HH_mm_ss") + ".zip");
-                    System.IO.Compression.ZipFile.CreateFromDirectory(zipingFolder.LocalFolderZiped, fileDir + "\\" + fileName
+                    System.IO.Compression.ZipFile.CreateFromDirectory(zipingFolder.LocalFolderZiped, Path.Combine(fileDir, fileName)
                         , System.IO.Compression.CompressionLevel.Optimal, true);
                     if (Directory.GetFiles(fileDir, fileName, SearchOption.AllDirectories).Length == 1)
                     { 

@@ -140,7 +140,7 @@ namespace WebDownload
                 rqst.ServicePoint.ConnectionLimit = 1000;
                 try
                 {
-                    rqst.GetRequestStream();
+                    rqst.GetRequestStream().Close();
                     return rqst.GetResponse() as HttpWebResponse;
                 }
                 catch (WebException webEx)
