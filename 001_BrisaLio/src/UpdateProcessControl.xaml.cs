@@ -16,6 +16,13 @@ namespace BrisaLio.Control
             DataContext = this;            
             ((VM.UpdateProcessWorker)AlapGrid.DataContext).BackUpZipSucces += UpdateProcessControl_BackUpZipSucces;
             ((VM.UpdateProcessWorker)AlapGrid.DataContext).ErrorEvent += UpdateProcessControl_ErrorEvent;
+            ((VM.UpdateProcessWorker)AlapGrid.DataContext).UnZipSucces += UpdateProcessControl_UnZipSucces;
+        }
+
+        private void UpdateProcessControl_UnZipSucces(object sender, EventArgs e)
+        {
+            if (UnZipSucces != null)
+                UnZipSucces(sender, e);
         }
 
         private void UpdateProcessControl_ErrorEvent(object sender, EventArgs e)

@@ -3,7 +3,9 @@ using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Windows;
+using BrisaLio.Managers;
 using BrisaLio.Model;
+using WebDownload;
 
 namespace BrisaLio.VM
 {
@@ -26,6 +28,12 @@ namespace BrisaLio.VM
 
         public UpdateProcessWorker()
         {
+            BackUpWorker = new BackgroundWorker();
+            BackUpWorker.DoWork += BackUpWorker_DoWork;
+            BackUpWorker.RunWorkerCompleted += BackUpWorker_RunWorkerCompleted;
+            UnZipWorker = new BackgroundWorker();
+            UnZipWorker.DoWork += UnZipWorker_DoWork;
+            UnZipWorker.RunWorkerCompleted += UnZipWorker_RunWorkerCompleted;
         }
 
         #region Objektum-dobozolt változok
@@ -166,6 +174,14 @@ namespace BrisaLio.VM
                 return;
             }
 
+            foreach (ProgramPath p in _localUpdateProgram.ProgramPaths)
+            {
+                MultiThreadUnZip unZip = ZipManager.Instance.NewUnZipFileToFolder(_localUpdateProgram.ProgramDownloadedPath,
+                    p.FolderPath, _localUpdateProgram.ProgramExeName, _localUpdateProgram.ProgramName);
+                if (WaitForZipEnd(() => unZip.State) != ZipState.Finish)
+                    throw new IOException("A " + p.FolderPath + " frissítése nem sikerült!");
+            }
+
             if (UnZipSucces != null)
                 UnZipSucces(_localUpdateProgram, new EventArgs());
         }
@@ -184,21 +200,50 @@ namespace BrisaLio.VM
             isBusy = false;
 
         }
-        #endregion
-    }
 
-    class Old
-    {
+        /// <summary>
+        /// Megvárja, hogy a tömörítés / kicsomagolás befejeződjön vagy hibára fusson
+        /// </summary>
+        private static ZipState WaitForZipEnd(Func<ZipState> state)
+        {
+            while (state() == ZipState.Waiting || state() == ZipState.Ziping)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return state();
+        }
+        #endregion
+
         #region BackUpWorker
 
         private void BackUpWorker_DoWork(object sender,
             DoWorkEventArgs e)
         {
+            foreach (ProgramPath p in _localUpdateProgram.ProgramPaths)
+            {
+                MultiThreadZip zip = ZipManager.Instance.NewZipFolder(p.FolderPath,
+                    _localUpdateProgram.ProgramExeName, _localUpdateProgram.ProgramName);
+                if (WaitForZipEnd(() => zip.State) != ZipState.Finish)
+                    throw new IOException("A " + p.FolderPath + " mentése nem sikerült!");
+            }
         }
 
         private void BackUpWorker_RunWorkerCompleted(object sender,
             RunWorkerCompletedEventArgs e)
         {
+            if (e.Error == null)
+            {
+                ProgresBarValue = 100;
+                if (BackUpZipSucces != null)
+                    BackUpZipSucces(_localUpdateProgram, new EventArgs());
+            }
+            else
+            {
+                ProgresBarValue = 50;
+                if (ErrorEvent != null)
+                    ErrorEvent(this, new System.IO.ErrorEventArgs(e.Error));
+            }
+            isBusy = false;
         }
         #endregion
     }
