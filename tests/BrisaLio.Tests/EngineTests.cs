@@ -3,7 +3,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using BrisaLio.Managers;
 using WebDownload;
 using Xunit;
@@ -67,18 +66,7 @@ namespace BrisaLio.Tests
         {
             string folder = NewProgramFolder();
             File.WriteAllText(Path.Combine(folder, "Thumbs.db"), "old thumbs");
-            string update = Path.Combine(Root, "Prog.zip");
-            using (ZipArchive archive = ZipFile.Open(update, ZipArchiveMode.Create))
-            {
-                archive.CreateEntry("Prog/");
-                foreach (string name in new[] { "Prog.exe", "data.txt", "Thumbs.db", "../evil.txt" })
-                {
-                    using (StreamWriter writer = new StreamWriter(archive.CreateEntry("Prog/" + name).Open()))
-                    {
-                        writer.Write("new " + name);
-                    }
-                }
-            }
+            string update = NewUpdateZip("Prog.exe", "data.txt", "Thumbs.db", "../evil.txt");
 
             MultiThreadUnZip job = ZipManager.Instance.NewUnZipFileToFolder(update, folder, "Prog.exe", "Prog");
 

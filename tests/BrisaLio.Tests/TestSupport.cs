@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -134,6 +135,24 @@ namespace BrisaLio.Tests
             File.Copy(typeof(WebDownload.MultiThreadZip).Assembly.Location, Path.Combine(folder, "Prog.exe"));
             File.WriteAllText(Path.Combine(folder, "data.txt"), "old");
             return folder;
+        }
+
+        /// <summary>An update zip, Root/Prog.zip: its root folder Prog/ first, then each file holding "new " and its name.</summary>
+        protected string NewUpdateZip(params string[] names)
+        {
+            string update = Path.Combine(Root, "Prog.zip");
+            using (ZipArchive archive = ZipFile.Open(update, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("Prog/");
+                foreach (string name in names)
+                {
+                    using (StreamWriter writer = new StreamWriter(archive.CreateEntry("Prog/" + name).Open()))
+                    {
+                        writer.Write("new " + name);
+                    }
+                }
+            }
+            return update;
         }
 
         protected static byte[] RandomBytes(int count)

@@ -32,15 +32,41 @@ namespace BrisaLio.Tests
         }
 
         [Fact]
-        public void FileDownloadWorker_WithoutAProgram_RaisesErrorEvent()
+        public void UpdateProcessWorker_BacksUpThenAppliesTheUpdate()
         {
-            FileDownloadWorker worker = new FileDownloadWorker();
-            bool error = false;
-            worker.ErrorEvent += (sender, e) => error = true;
+            string folder = NewProgramFolder();
+            UpdatedProgram program = new UpdatedProgram { ProgramName = "Prog", ProgramExeName = "Prog.exe" };
+            program.ProgramDownloadedPath = NewUpdateZip("Prog.exe", "data.txt");
+            program.ProgramPaths.Add(new ProgramPath { FolderPath = folder });
+            UpdateProcessWorker worker = new UpdateProcessWorker { LocalUpdateProgram = program };
+            ManualResetEventSlim backedUp = new ManualResetEventSlim();
+            ManualResetEventSlim unZipped = new ManualResetEventSlim();
+            worker.BackUpZipSucces += (sender, e) => backedUp.Set();
+            worker.UnZipSucces += (sender, e) => unZipped.Set();
 
-            worker.DownloadStart();
+            worker.StartBackUpWorker();
+            Assert.True(backedUp.Wait(Bound));
+            Assert.Single(Directory.GetFiles(Root, "*_Prog(1.0.0.0)_*.zip"));
 
-            Assert.True(error);
+            worker.StartUnZipWorker();
+            Assert.True(unZipped.Wait(Bound));
+            Assert.Equal("new data.txt", File.ReadAllText(Path.Combine(folder, "data.txt")));
+        }
+
+        [Fact]
+        public void Workers_WithoutAProgram_RaiseErrorEvent()
+        {
+            int errors = 0;
+            FileDownloadWorker download = new FileDownloadWorker();
+            download.ErrorEvent += (sender, e) => errors++;
+            UpdateProcessWorker update = new UpdateProcessWorker();
+            update.ErrorEvent += (sender, e) => errors++;
+
+            download.DownloadStart();
+            update.StartBackUpWorker();
+            update.StartUnZipWorker();
+
+            Assert.Equal(3, errors);
         }
     }
 }
