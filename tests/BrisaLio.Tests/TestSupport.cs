@@ -87,7 +87,7 @@ namespace BrisaLio.Tests
 
     static class Wait
     {
-        static readonly TimeSpan Bound = TimeSpan.FromSeconds(60);
+        public static readonly TimeSpan Bound = TimeSpan.FromSeconds(60);
 
         /// <summary>Waits while the job's state is one of the running ones; returns the state it ends in.</summary>
         public static T ForEnd<T>(Func<T> state, params T[] running)

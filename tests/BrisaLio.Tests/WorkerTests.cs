@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Threading;
 using BrisaLio.Model;
@@ -10,8 +9,6 @@ namespace BrisaLio.Tests
     /// <summary>The controls' workers, driven as FileDownloadControl and UpdateProcessControl drive them.</summary>
     public class WorkerTests : FolderTest
     {
-        static readonly TimeSpan Bound = TimeSpan.FromSeconds(60);
-
         [Fact]
         public void FileDownloadWorker_DownloadsTheProgramsZip()
         {
@@ -26,7 +23,7 @@ namespace BrisaLio.Tests
 
                 worker.DownloadStart();
 
-                Assert.True(downloaded.Wait(Bound));
+                Assert.True(downloaded.Wait(Wait.Bound));
                 Assert.Equal(content, File.ReadAllBytes(path));
             }
         }
@@ -45,11 +42,11 @@ namespace BrisaLio.Tests
             worker.UnZipSucces += (sender, e) => unZipped.Set();
 
             worker.StartBackUpWorker();
-            Assert.True(backedUp.Wait(Bound));
+            Assert.True(backedUp.Wait(Wait.Bound));
             Assert.Single(Directory.GetFiles(Root, "*_Prog(1.0.0.0)_*.zip"));
 
             worker.StartUnZipWorker();
-            Assert.True(unZipped.Wait(Bound));
+            Assert.True(unZipped.Wait(Wait.Bound));
             Assert.Equal("new data.txt", File.ReadAllText(Path.Combine(folder, "data.txt")));
         }
 
