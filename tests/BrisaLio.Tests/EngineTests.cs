@@ -27,6 +27,29 @@ namespace BrisaLio.Tests
         }
 
         [Fact]
+        public void Download_WhenEveryWriteFails_EndsInIOError()
+        {
+            using (TestServer server = new TestServer(RandomBytes(300000)))
+            {
+                // /dev/full takes no data, as a full disk; one thread, so that every thread fails in the same pass
+                MultiThreadDownload job = DownloadManager.Instance.NewDownload(server.Url, "/dev/full", 1);
+
+                Assert.Equal(DownloadState.IOError, Wait.ForEnd(() => job.State, DownloadState.Waiting, DownloadState.Downloading));
+            }
+        }
+
+        [Fact]
+        public void Download_IntoAMissingFolder_EndsInNoJob()
+        {
+            using (TestServer server = new TestServer(RandomBytes(1000)))
+            {
+                MultiThreadDownload job = DownloadManager.Instance.NewDownload(server.Url, Path.Combine(Root, "missing", "Prog.zip"), 5);
+
+                Assert.Equal(DownloadState.NoJob, Wait.ForEnd(() => job.State, DownloadState.Waiting, DownloadState.Downloading));
+            }
+        }
+
+        [Fact]
         public void Download_FromAPortWhereNothingListens_EndsInNoJobAndIsLogged()
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
@@ -90,6 +113,22 @@ namespace BrisaLio.Tests
 
             Assert.Equal(ZipState.IOError, Wait.ForEnd(() => job.State, ZipState.Waiting, ZipState.Ziping));
             Assert.Contains(Path.Combine(folder, "Prog.exe") + " fileval kapcsolatos hiba", new DolphinLogs.CreateLogFile().GetCurrentLogFile);
+            Assert.True(File.Exists(Path.Combine(folder, "Prog.exe")));
+        }
+
+        [Fact]
+        public void BackUpAndUpdate_OfAFolderWithoutTheExe_EndInIOError()
+        {
+            string folder = NewProgramFolder();
+            File.Delete(Path.Combine(folder, "Prog.exe"));
+
+            MultiThreadZip backUp = ZipManager.Instance.NewZipFolder(folder, "Prog.exe", "Prog");
+            Assert.Equal(ZipState.IOError, Wait.ForEnd(() => backUp.State, ZipState.Waiting, ZipState.Ziping));
+            Assert.Empty(Directory.GetFiles(Root, "*.zip"));
+
+            MultiThreadUnZip update = ZipManager.Instance.NewUnZipFileToFolder(NewUpdateZip("data.txt"), folder, "Prog.exe", "Prog");
+            Assert.Equal(ZipState.IOError, Wait.ForEnd(() => update.State, ZipState.Waiting, ZipState.Ziping));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "data.txt")));
         }
     }
 }

@@ -14,15 +14,18 @@ using Xunit;
 
 namespace BrisaLio.Tests
 {
-    /// <summary>An HTTP server on 127.0.0.1 that serves one file, honouring "Range: bytes=N-" with 206.</summary>
+    /// <summary>An HTTP server on 127.0.0.1 that serves one file to GET as a static file server does,
+    /// with or without its Content-Length, honouring "Range: bytes=N-" with 206; other methods get 405.</summary>
     sealed class TestServer : IDisposable
     {
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly byte[] content;
+        readonly bool withLength;
 
-        public TestServer(byte[] content)
+        public TestServer(byte[] content, bool withLength = true)
         {
             this.content = content;
+            this.withLength = withLength;
             listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
         }
@@ -40,6 +43,7 @@ namespace BrisaLio.Tests
                 }
             }
             catch (SocketException) { }
+            catch (ObjectDisposedException) { }
         }
 
         void Serve(TcpClient client)
@@ -50,14 +54,16 @@ namespace BrisaLio.Tests
                 {
                     NetworkStream stream = client.GetStream();
                     string head = ReadUntil(stream, "\r\n\r\n");
-                    if (head.IndexOf("Transfer-Encoding: chunked", StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (!head.StartsWith("GET "))
                     {
-                        ReadUntil(stream, "0\r\n\r\n");
+                        byte[] refused = Encoding.ASCII.GetBytes("HTTP/1.1 405 Method Not Allowed\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        stream.Write(refused, 0, refused.Length);
+                        return;
                     }
                     Match range = Regex.Match(head, @"Range: bytes=(\d+)-", RegexOptions.IgnoreCase);
                     int start = range.Success ? int.Parse(range.Groups[1].Value) : 0;
                     byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 " + (range.Success ? "206 Partial Content" : "200 OK")
-                        + "\r\nContent-Length: " + (content.Length - start) + "\r\nConnection: close\r\n\r\n");
+                        + (withLength ? "\r\nContent-Length: " + (content.Length - start) : "") + "\r\nConnection: close\r\n\r\n");
                     stream.Write(header, 0, header.Length);
                     stream.Write(content, start, content.Length - start);
                 }

@@ -79,7 +79,12 @@ namespace WebDownload
                     }
                     // 写入  バッファ  到  指定的シーク位置Startより
                     // あるいは、 擴充したバッファの範囲だけを 取って 保存
-                    downloadFile.WriteData(writeStart, buffer, 0, readSized);
+                    if (!downloadFile.WriteData(writeStart, buffer, 0, readSized))
+                    {
+                        // 写入失败: 已扩大的部分不算下载
+                        jobBlock.End = writeStart;
+                        throw new System.IO.IOException("WriteData failed");
+                    }
                     downloadLength += readSized;
                 }
                 while (this.State == DownloadState.Downloading);

@@ -60,16 +60,19 @@ namespace WebDownload
                         {
                             case DownloadState.NoJob:
                                 NoJob++;
+                                ActiveThread--;
                                 multiThreads[i] = CreateDownloadThread();
                                 break;
                             case DownloadState.IOError:
                                 IOError++;
+                                ActiveThread--;
                                 multiThreads[i] = CreateDownloadThread();
                                 break;
                             case DownloadState.RequestingServerError:
                                 serverError++;
                                 break;
                             case DownloadState.Finish:
+                                ActiveThread--;
                                 multiThreads[i] = CreateDownloadThread();
                                 break;
                             default:
@@ -148,8 +151,10 @@ namespace WebDownload
                 {
                     multiThreads[i].Pause();
                     multiThreads[i] = null;
+                    ActiveThread--;
                 }
             }
+            downloadFile.Close();
         }
         public void Resume()
         {
@@ -164,8 +169,8 @@ namespace WebDownload
             int elapsed = System.Environment.TickCount - startTickCount;
             if ((downloadFile.Size > 0) && (elapsed > 0))
             {
-                speed = (int)((downloadFile.DownBlocks.DownSize)
-                / (elapsed)) * 1000;
+                speed = (int)((downloadFile.DownBlocks.DownSize) * 1000
+                / (elapsed));
             }
         }
 

@@ -39,15 +39,15 @@ namespace WebDownload
 
                     // is not replace delete or move instead of changing file name 
                     op = file[0];
-                    if (File.Exists(file[0].Replace(".exe", f.FileVersion + ".old")))
-                    {
-                        File.Delete(file[0].Replace(".exe", f.FileVersion + ".old"));
-                    }
-                    File.Move(file[0], file[0].Replace(".exe", f.FileVersion + ".old"));
-
                     using (ZipArchive archive =
                         System.IO.Compression.ZipFile.OpenRead(zipingFolder.FromZipFilePath))
                     {
+                        if (File.Exists(file[0].Replace(".exe", f.FileVersion + ".old")))
+                        {
+                            File.Delete(file[0].Replace(".exe", f.FileVersion + ".old"));
+                        }
+                        File.Move(file[0], file[0].Replace(".exe", f.FileVersion + ".old"));
+
                         string hogehoge = "";
                         string rootPath = archive.Entries[0].FullName;
 
@@ -86,7 +86,7 @@ namespace WebDownload
                                                 createFile = false;
                                                 new DolphinLogs.CreateLogFile("A "+ op + " file felüríása nem történt meg!");
                                             }
-                                            else if (fiinfo.Attributes == System.IO.FileAttributes.System)
+                                            else if ((fiinfo.Attributes & System.IO.FileAttributes.System) == System.IO.FileAttributes.System)
                                             {
                                                 createFile = false;
                                                 new DolphinLogs.CreateLogFile("A " + op + " file felüríása nem történt meg, mert rendszer file!");
@@ -121,6 +121,11 @@ namespace WebDownload
                     zipingFolder.DownloadSize = zipingFolder.Size;
                     zipingFolder.Percent = 100;
                     DownloadFinish();
+                }
+                else
+                {
+                    DownloadError();
+                    return;
                 }
 
             }

@@ -54,7 +54,13 @@ namespace WebDownload
                     else
                     {
                         DownloadError();
+                        return;
                     }
+                }
+                else
+                {
+                    DownloadError();
+                    return;
                 }
 
             }

@@ -62,6 +62,8 @@ namespace WebDownload
                 catch (Exception ex)
                 {
                     Logger.log(ex);
+                    // nincs hova menteni: nincs mit letölteni
+                    Size = 0;
                 }
             }
             else
@@ -124,14 +126,11 @@ namespace WebDownload
                 {
                     return null;
                 }
-                rqst.Method = "POST";
+                rqst.Method = "GET";
 
-                rqst.ContentType = "application/x-www-form-urlencoded";
-
-                rqst.SendChunked = true;
                 if (block != null)
                 {
-                    rqst.AddRange((int)block.Start);
+                    rqst.AddRange(block.Start);
                 }
                 else
                 {
@@ -140,7 +139,6 @@ namespace WebDownload
                 rqst.ServicePoint.ConnectionLimit = 1000;
                 try
                 {
-                    rqst.GetRequestStream().Close();
                     return rqst.GetResponse() as HttpWebResponse;
                 }
                 catch (WebException webEx)
