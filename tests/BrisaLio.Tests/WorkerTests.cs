@@ -9,11 +9,13 @@ namespace BrisaLio.Tests
     /// <summary>The controls' workers, driven as FileDownloadControl and UpdateProcessControl drive them.</summary>
     public class WorkerTests : FolderTest
     {
-        [Fact]
-        public void FileDownloadWorker_DownloadsTheProgramsZip()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FileDownloadWorker_DownloadsTheProgramsZip(bool serverSendsLength)
         {
             byte[] content = RandomBytes(200000);
-            using (TestServer server = new TestServer(content))
+            using (TestServer server = new TestServer(content, serverSendsLength))
             {
                 string path = Path.Combine(Root, "Prog.zip");
                 FileDownloadWorker worker = new FileDownloadWorker();
@@ -38,16 +40,35 @@ namespace BrisaLio.Tests
             UpdateProcessWorker worker = new UpdateProcessWorker { LocalUpdateProgram = program };
             ManualResetEventSlim backedUp = new ManualResetEventSlim();
             ManualResetEventSlim unZipped = new ManualResetEventSlim();
+            bool succesShown = false;
+            worker.PropertyChanged += (sender, e) => succesShown |= e.PropertyName == "IsSuccesVisibility";
             worker.BackUpZipSucces += (sender, e) => backedUp.Set();
             worker.UnZipSucces += (sender, e) => unZipped.Set();
 
             worker.StartBackUpWorker();
             Assert.True(backedUp.Wait(Wait.Bound));
             Assert.Single(Directory.GetFiles(Root, "*_Prog(1.0.0.0)_*.zip"));
+            Assert.True(succesShown);
 
             worker.StartUnZipWorker();
             Assert.True(unZipped.Wait(Wait.Bound));
             Assert.Equal("new data.txt", File.ReadAllText(Path.Combine(folder, "data.txt")));
+        }
+
+        [Fact]
+        public void UpdateProcessWorker_WhenTheUpdateFails_RaisesErrorEvent()
+        {
+            UpdatedProgram program = new UpdatedProgram { ProgramName = "Prog", ProgramExeName = "Prog.exe" };
+            program.ProgramDownloadedPath = Path.Combine(Root, "Prog.zip");
+            File.WriteAllText(program.ProgramDownloadedPath, "not a zip");
+            program.ProgramPaths.Add(new ProgramPath { FolderPath = NewProgramFolder() });
+            UpdateProcessWorker worker = new UpdateProcessWorker { LocalUpdateProgram = program };
+            ManualResetEventSlim failed = new ManualResetEventSlim();
+            worker.ErrorEvent += (sender, e) => failed.Set();
+
+            worker.StartUnZipWorker();
+
+            Assert.True(failed.Wait(Wait.Bound));
         }
 
         [Fact]

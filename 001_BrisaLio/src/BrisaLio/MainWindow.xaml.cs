@@ -104,7 +104,7 @@ namespace BrisaLio
             lprognev = FileName;
             lprognev = lprognev.Replace(".zip", "");
 
-            if (((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramName == lprognev).First() != null)
+            if (((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramName == lprognev).FirstOrDefault() != null)
             {
                 ((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramName == lprognev).First().ProgramIsDownloaded = true;
             }
@@ -260,6 +260,7 @@ namespace BrisaLio
                     _p.StartInfo.WorkingDirectory = ppath.FolderPath;
                     _p.StartInfo.FileName = prg.ProgramExeName;
                     _p.Start();
+                    _p.Dispose();
                 }
             }
 
@@ -283,9 +284,11 @@ namespace BrisaLio
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog();
-            dialog.ShowDialog();
-            ((VM.BrisaLioViewModel)this.DataContext).MyProgramPath = dialog.SelectedPath;
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    ((VM.BrisaLioViewModel)this.DataContext).MyProgramPath = dialog.SelectedPath;
+            }
         }
 
         private void CloseWindow_CanExec(object sender, CanExecuteRoutedEventArgs e)

@@ -66,7 +66,7 @@ namespace BrisaLio.Managers
         {
             lock (listMultiThreadDownloads)
             {
-                if (download.State == DownloadState.Finish)
+                if (download.State != DownloadState.Finish)
                 {
                     download.Pause();
                 }

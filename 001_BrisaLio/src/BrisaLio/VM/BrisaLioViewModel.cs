@@ -534,6 +534,7 @@ namespace BrisaLio.VM
                     StartNewDownload(this, FressProgramList);
                 }
             }
+            ErrorString = "";
         }
         private void IsValidInternetWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -555,7 +556,6 @@ namespace BrisaLio.VM
             }
             IsBusyString = "Internet ellenőrzése...";
             ErrorString = "";
-            LogText = "";
             try
             {
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
@@ -563,6 +563,7 @@ namespace BrisaLio.VM
                 request.Method = "HEAD";
                 HttpWebResponse webResponse = request.GetResponse() as HttpWebResponse;
                 int code =(int)webResponse.StatusCode;
+                webResponse.Close();
                 if (code >= 100 && code < 400)
                 {
                     IsBusy = sorBusy;
@@ -618,11 +619,12 @@ namespace BrisaLio.VM
                 XmlDocument soapEnvelopeXml1 = new XmlDocument();
                 XmlDocument soapEnvelopeXml2 = new XmlDocument();
                 FressProgramList = null;
+                MarFrissProgramok = null;
 
                 //szervernek küldendő üzenete
                 String xmlSource = "<CustomerData>";
-                xmlSource += "<Name>" + Cegneve.Trim() + "</Name>";
-                xmlSource += "<Taxnumb>" + Adoszam.Trim() + "</Taxnumb>";
+                xmlSource += "<Name>" + System.Security.SecurityElement.Escape(Cegneve.Trim()) + "</Name>";
+                xmlSource += "<Taxnumb>" + System.Security.SecurityElement.Escape(Adoszam.Trim()) + "</Taxnumb>";
                 xmlSource += "</CustomerData>";
                 byte[] Born = System.Text.Encoding.UTF8.GetBytes(xmlSource);
 
@@ -775,7 +777,7 @@ namespace BrisaLio.VM
         public HttpWebRequest CreateWebRequest()
         {
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(WebServiceURL);
-            webRequest.Headers.Add("SOAP:Action");
+            webRequest.Headers.Add("SOAPAction", "\"http://progreg.lumenor.example/Services/CustomerCanBeUpdated\"");
             webRequest.ContentType = "text/xml;charset=\"utf-8\"";
             webRequest.Accept = "text/xml";
             webRequest.Method = "POST";

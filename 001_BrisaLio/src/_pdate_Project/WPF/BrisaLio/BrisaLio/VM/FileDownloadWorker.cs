@@ -204,8 +204,8 @@ namespace BrisaLio.VM
                 try
                 {
                     HttpWebResponse httpWebResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(fileUri)).GetResponse();
-                    httpWebResponse.Close();
                     long sourceLength = httpWebResponse.ContentLength;
+                    httpWebResponse.Close();
 
                     long curLength = 0;
                     using (WebClient client = new WebClient())
@@ -213,13 +213,13 @@ namespace BrisaLio.VM
                     using (Stream destination = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         int byteRead = 0;
-                        byte[] buffer = new byte[sourceLength];
+                        byte[] buffer = new byte[8192];
 
                         while ((byteRead = source.Read(buffer, 0, buffer.Length)) > 0)
                         {
                             destination.Write(buffer, 0, byteRead);
                             curLength += byteRead;
-                            int percent = (int)((double)curLength / (double)buffer.Length * 100);
+                            int percent = (int)((double)curLength / (double)sourceLength * 100);
                             ProgresBarValue = percent;
                         }
                         destination.Close();
@@ -238,6 +238,10 @@ namespace BrisaLio.VM
                     throw;
                 }
 
+            }
+            else
+            {
+                throw new Exception("A programnak nincsen megadva letöltési címe vagy helye!");
             }
         }
 

@@ -78,6 +78,7 @@ namespace BrisaLio.VM
             {
                 _progressBarValue = value;
                 OnPropertyChanged("ProgresBarValue");
+                OnPropertyChanged("IsSuccesVisibility");
             }
         }
 
@@ -196,6 +197,8 @@ namespace BrisaLio.VM
             else
             {
                 ProgresBarValue = 50;
+                if (ErrorEvent != null)
+                    ErrorEvent(this, new System.IO.ErrorEventArgs(e.Error));
             }
             isBusy = false;
 
