@@ -7,21 +7,21 @@ namespace WebDownload
     {
         public int ActiveThread { get; private set; }
         public int ThreadNumber { get; private set; }
-        UnZipFileToFolder zipingFolder;
+        UnZipFileToFolder unZipFile;
         UnZipThreadSingle[] multiThreads;
 
         public ZipState State { get; set; }
-        public long DownloadSize { get { return zipingFolder.DownloadSize; } }
-        public long FileSize { get { return zipingFolder.Size; } }
+        public long DownloadSize { get { return unZipFile.DownloadSize; } }
+        public long FileSize { get { return unZipFile.Size; } }
         DateTime startTime;
         public DateTime StartTime { get { return startTime; } }
         int startTickCount;
         int speed;
         public int Speed { get { return speed; } }
-        public int Percent { get { return zipingFolder.Percent; } }// 1-100
-        public string FileName { get { return zipingFolder.ProgramName; } }
-        public string ToFolder { get { return zipingFolder.ToFolder; } }
-        public string FromZipFilePath { get { return zipingFolder.FromZipFilePath; } }
+        public int Percent { get { return unZipFile.Percent; } }// 1-100
+        public string FileName { get { return unZipFile.ProgramName; } }
+        public string ToFolder { get { return unZipFile.ToFolder; } }
+        public string FromZipFilePath { get { return unZipFile.FromZipFilePath; } }
         public string WebSource { get { return ""; } }
         internal override void Execute()
         {
@@ -29,8 +29,8 @@ namespace WebDownload
             State = ZipState.Ziping;
             do
             {
-                int serverError = 0;
                 int IOError = 0;
+                int NoJob = 0;
                 for (int i = 0; i < ThreadNumber; i++)
                 {
 
@@ -43,11 +43,11 @@ namespace WebDownload
                         switch (multiThreads[i].State)
                         {
                             case ZipState.NoJob:
-                                IOError++;
+                                NoJob++;
                                 multiThreads[i] = CreateZipThread();
                                 break;
                             case ZipState.IOError:
-                                serverError++;
+                                IOError++;
                                 multiThreads[i] = CreateZipThread();
                                 break;
                             case ZipState.Finish:
@@ -65,12 +65,12 @@ namespace WebDownload
 
 
                 }
-                if (serverError == ActiveThread)
+                if (IOError == ActiveThread)
                 {
                     State = ZipState.IOError;
                     break;
                 }
-            } while (!zipingFolder.IsZipFinish);
+            } while (!unZipFile.IsZipFinish);
             if (State == ZipState.Ziping)
             {
                 State = ZipState.Finish;
@@ -86,12 +86,12 @@ namespace WebDownload
 
         private UnZipThreadSingle CreateZipThread()
         {
-            if ((ActiveThread > 0) && (!zipingFolder.SupportMultiThread))
+            if ((ActiveThread > 0) && (!unZipFile.SupportMultiThread))
             {
                 return null;
             }
             ActiveThread++;
-            UnZipThreadSingle newThread = new UnZipThreadSingle(this.zipingFolder);
+            UnZipThreadSingle newThread = new UnZipThreadSingle(this.unZipFile);
             newThread.Start();
             return newThread;
         }
@@ -99,7 +99,7 @@ namespace WebDownload
         public MultiThreadUnZip(string zipFile, string programPath, string programExeName, string programName)
         {
             int threadNumber = 1;
-            zipingFolder = new UnZipFileToFolder(zipFile, programPath, programExeName, programName);
+            unZipFile = new UnZipFileToFolder(zipFile, programPath, programExeName, programName);
             multiThreads = new UnZipThreadSingle[threadNumber];
             ThreadNumber = threadNumber;
             ActiveThread = 0;
@@ -139,7 +139,7 @@ namespace WebDownload
                     var its = l.Items;
                     its.Clear();
 
-                    its.Add("File: " + zipingFolder.FromZipFilePath);
+                    its.Add("File: " + unZipFile.FromZipFilePath);
                     its.Add("Source: ");
                     its.Add("Size: " + FileSize);
                     its.Add("Downloaded: " + DownloadSize);

@@ -43,8 +43,8 @@ namespace WebDownload
             State = ZipState.Ziping;
             do
             {
-                int serverError = 0;
                 int IOError = 0;
+                int NoJob = 0;
                 for (int i = 0; i < ThreadNumber; i++)
                 {
 
@@ -57,11 +57,11 @@ namespace WebDownload
                         switch (multiThreads[i].State)
                         {
                             case ZipState.NoJob:
-                                IOError++;
+                                NoJob++;
                                 multiThreads[i] = CreateZipThread();
                                 break;
                             case ZipState.IOError:
-                                serverError++;
+                                IOError++;
                                 multiThreads[i] = CreateZipThread();
                                 break;
                             case ZipState.Finish:
@@ -79,7 +79,7 @@ namespace WebDownload
 
 
                 }
-                if (serverError == ActiveThread)
+                if (IOError == ActiveThread)
                 {
                     State = ZipState.IOError;
                     break;

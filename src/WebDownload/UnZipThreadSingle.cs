@@ -11,7 +11,7 @@ namespace WebDownload
     /// </summary>
     class UnZipThreadSingle : Runnable
     {
-        private UnZipFileToFolder zipingFolder;
+        private UnZipFileToFolder unZipFile;
 
         /// <summary>
         /// 获取当前下载线程状态
@@ -24,12 +24,12 @@ namespace WebDownload
         internal override void Execute()
         {
             State = ZipState.Ziping;
-            zipingFolder.DownloadSize = (long)(zipingFolder.Size * 0.3);
-            zipingFolder.Percent = 0;
-            string op = "";
+            unZipFile.DownloadSize = (long)(unZipFile.Size * 0.3);
+            unZipFile.Percent = 0;
+            string currentFile = "";
             try
             {
-                string[] file = Directory.GetFiles(zipingFolder.ToFolder, zipingFolder.ProgramExeName,
+                string[] file = Directory.GetFiles(unZipFile.ToFolder, unZipFile.ProgramExeName,
                     SearchOption.TopDirectoryOnly);
 
                 if (file.Length == 1)
@@ -37,10 +37,10 @@ namespace WebDownload
                     // change exe
                     System.Diagnostics.FileVersionInfo f = System.Diagnostics.FileVersionInfo.GetVersionInfo(file[0]);
 
-                    // is not replace delete or move instead of changing file name 
-                    op = file[0];
+                    // the exe is not replaced or deleted: it is renamed to .old
+                    currentFile = file[0];
                     using (ZipArchive archive =
-                        System.IO.Compression.ZipFile.OpenRead(zipingFolder.FromZipFilePath))
+                        System.IO.Compression.ZipFile.OpenRead(unZipFile.FromZipFilePath))
                     {
                         if (File.Exists(file[0].Replace(".exe", f.FileVersion + ".old")))
                         {
@@ -48,7 +48,7 @@ namespace WebDownload
                         }
                         File.Move(file[0], file[0].Replace(".exe", f.FileVersion + ".old"));
 
-                        string hogehoge = "";
+                        string relativePath = "";
                         string rootPath = archive.Entries[0].FullName;
 
                         int totalCount = archive.Entries.Count;
@@ -56,40 +56,40 @@ namespace WebDownload
                         foreach (ZipArchiveEntry entry in archive.Entries)
                         {
 
-                            hogehoge = entry.FullName.Replace(rootPath, "");
+                            relativePath = entry.FullName.Replace(rootPath, "");
 
-                            if (!string.IsNullOrEmpty(hogehoge)
-                                && IsInsideFolder(zipingFolder.ToFolder, Path.Combine(zipingFolder.ToFolder, hogehoge)))
+                            if (!string.IsNullOrEmpty(relativePath)
+                                && IsInsideFolder(unZipFile.ToFolder, Path.Combine(unZipFile.ToFolder, relativePath)))
                             {
                                 {
                                     if (entry.Length == 0)
                                     {
                                         if (!System.IO.Directory.Exists(
-                                            Path.Combine(zipingFolder.ToFolder, hogehoge)))
+                                            Path.Combine(unZipFile.ToFolder, relativePath)))
                                         {
                                             System.IO.Directory.CreateDirectory(
-                                                Path.Combine(zipingFolder.ToFolder, hogehoge));
+                                                Path.Combine(unZipFile.ToFolder, relativePath));
                                         }
                                     }
                                     else
                                     {
-                                        op = Path.Combine(zipingFolder.ToFolder, hogehoge);
+                                        currentFile = Path.Combine(unZipFile.ToFolder, relativePath);
 
                                         bool createFile = true;
                                         // 書き込む相当ファイルが存在する
-                                        if (System.IO.File.Exists(op))
+                                        if (System.IO.File.Exists(currentFile))
                                         {
-                                            FileInfo fiinfo = new FileInfo(op);
+                                            FileInfo fiinfo = new FileInfo(currentFile);
                                             fiinfo.IsReadOnly = false;
                                             if (fiinfo.Name.ToUpper() == "Thumbs.db".ToUpper())
                                             {
                                                 createFile = false;
-                                                new DolphinLogs.CreateLogFile("A "+ op + " file felüríása nem történt meg!");
+                                                new DolphinLogs.CreateLogFile("A "+ currentFile + " file felüríása nem történt meg!");
                                             }
                                             else if ((fiinfo.Attributes & System.IO.FileAttributes.System) == System.IO.FileAttributes.System)
                                             {
                                                 createFile = false;
-                                                new DolphinLogs.CreateLogFile("A " + op + " file felüríása nem történt meg, mert rendszer file!");
+                                                new DolphinLogs.CreateLogFile("A " + currentFile + " file felüríása nem történt meg, mert rendszer file!");
                                             }
                                         }
 
@@ -100,12 +100,12 @@ namespace WebDownload
                                                 try
                                                 {
                                                     entry.ExtractToFile(
-                                                        Path.Combine(zipingFolder.ToFolder, hogehoge),
+                                                        Path.Combine(unZipFile.ToFolder, relativePath),
                                                         true);
                                                 }
-                                                catch (Exception f2)
+                                                catch (Exception ex)
                                                 {
-                                                    new DolphinLogs.CreateLogFile("A "+ op + " fileval kapcsolatos hiba:  " + f2.Message);
+                                                    new DolphinLogs.CreateLogFile("A "+ currentFile + " fileval kapcsolatos hiba:  " + ex.Message);
                                                 }
                                             }
 
@@ -114,12 +114,12 @@ namespace WebDownload
                             }
 
                             z++;
-                            zipingFolder.Percent = z * 100 / totalCount;
+                            unZipFile.Percent = z * 100 / totalCount;
 
                         }
                     }
-                    zipingFolder.DownloadSize = zipingFolder.Size;
-                    zipingFolder.Percent = 100;
+                    unZipFile.DownloadSize = unZipFile.Size;
+                    unZipFile.Percent = 100;
                     DownloadFinish();
                 }
                 else
@@ -131,7 +131,7 @@ namespace WebDownload
             }
             catch (IOException ioex)
             {
-                new DolphinLogs.CreateLogFile("A " + op + " fileval kapcsolatos hiba:  " + ioex.Message);
+                new DolphinLogs.CreateLogFile("A " + currentFile + " fileval kapcsolatos hiba:  " + ioex.Message);
                 State = ZipState.IOError;
                 DownloadError();
                 return;
@@ -144,7 +144,7 @@ namespace WebDownload
             }
             catch (Exception ex)
             {
-                new DolphinLogs.CreateLogFile("A " + op + " fileval kapcsolatos hiba:  " + ex.Message);
+                new DolphinLogs.CreateLogFile("A " + currentFile + " fileval kapcsolatos hiba:  " + ex.Message);
                 State = ZipState.IOError;
                 DownloadError();
                 return;
@@ -172,9 +172,9 @@ namespace WebDownload
             State = ZipState.Finish;
         }
 
-        internal UnZipThreadSingle(UnZipFileToFolder UnZipFile)
+        internal UnZipThreadSingle(UnZipFileToFolder unZipFile)
         {
-            zipingFolder = UnZipFile;
+            this.unZipFile = unZipFile;
             State = ZipState.Waiting;
         }
     }

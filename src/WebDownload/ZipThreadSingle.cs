@@ -91,9 +91,9 @@ namespace WebDownload
             State = ZipState.Finish;
         }
 
-        internal ZipThreadSingle(ZipingFolder downloadFile)
+        internal ZipThreadSingle(ZipingFolder zipingFolder)
         {
-            zipingFolder = downloadFile;
+            this.zipingFolder = zipingFolder;
             State = ZipState.Waiting;
         }
         internal void Pause()

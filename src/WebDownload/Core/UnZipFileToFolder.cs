@@ -39,7 +39,7 @@ namespace WebDownload
             ToFolder = programPath;
             ProgramExeName = programExeName;
             ProgramName = programName;
-            Size = new FileInfo(FromZipFilePath).Length; ;
+            Size = new FileInfo(FromZipFilePath).Length;
             SupportMultiThread = false;
             Percent = 0;
             DownloadSize = 0;

@@ -17,7 +17,7 @@ namespace WebDownload.DownBlockModules
         long downSize;
 
         internal SortedList<long, DownBlock> downBlockList { get; private set; }
-        int sec = Environment.TickCount;
+        int lastTick = Environment.TickCount;
         public long DownSize
         {
             get
@@ -26,9 +26,9 @@ namespace WebDownload.DownBlockModules
                 //The Downsize cool with calculations more than one time 
                 //in small section of time.
                 //even it is not calculated from last call.
-                if (Environment.TickCount - sec < 500)
+                if (Environment.TickCount - lastTick < 500)
                     return downSize;
-                sec = Environment.TickCount;
+                lastTick = Environment.TickCount;
 
                 lock (downBlockList)
                 {
