@@ -11,7 +11,7 @@ namespace WebDownload
         private DownloadFile downloadFile;
         System.Net.HttpWebResponse response;
 
-        // 已经下載完量
+        // 已经下载完的量
         public long downloadLength { get; private set; }
 
         /// <summary>
@@ -70,15 +70,15 @@ namespace WebDownload
                     // 接受数据
                     long writeStart = jobBlock.End;
                     readSize = response.GetResponseStream().Read(buffer, 0, buffer.Length);
-                    // 扩大已下载的 大きさ
-                    // 扩大 かくだいした 响应流内容的长度（可以 会 比 buffer的长さ 小）
+                    // 扩大已下载块的大小
+                    // 扩大的长度是从响应流读到的长度（可能会比 buffer 的长度小）
                     readSized = downloadFile.DownBlocks.Extend(jobBlock, readSize);
                     if (readSized < 1)
                     {
                         break;
                     }
-                    // 写入  バッファ  到  指定的シーク位置Startより
-                    // あるいは、 擴充したバッファの範囲だけを 取って 保存
+                    // 将 buffer 写入到文件的 writeStart 位置
+                    // 只保存实际扩大了的部分
                     if (!downloadFile.WriteData(writeStart, buffer, 0, readSized))
                     {
                         // 写入失败: 已扩大的部分不算下载
