@@ -13,7 +13,7 @@ namespace BrisaLio.VM
         /// <summary>
         /// Ez frissíti a progresbart
         /// </summary>
-        private BackgroundWorker backgroundWorker1;
+        private BackgroundWorker DownloadWorker;
 
         public event EventHandler DownLoadSuccesEvent;
 
@@ -23,12 +23,12 @@ namespace BrisaLio.VM
         #region Init metodus
         public FileDownloadWorker()
         {
-            //BeckGroundworker Init
-            backgroundWorker1 = new BackgroundWorker();
-            this.backgroundWorker1.DoWork +=
-                new DoWorkEventHandler(backgroundWorker1_DoWork);
-            this.backgroundWorker1.RunWorkerCompleted +=
-                new RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            //BackgroundWorker Init
+            DownloadWorker = new BackgroundWorker();
+            this.DownloadWorker.DoWork +=
+                new DoWorkEventHandler(DownloadWorker_DoWork);
+            this.DownloadWorker.RunWorkerCompleted +=
+                new RunWorkerCompletedEventHandler(DownloadWorker_RunWorkerCompleted);
         }
         #endregion
 
@@ -113,7 +113,7 @@ namespace BrisaLio.VM
 
             set
             {
-                _isDownloadSucces = value == Visibility.Visible ? true : false;
+                _isDownloadSucces = value == Visibility.Visible;
             }
         }
 
@@ -151,7 +151,7 @@ namespace BrisaLio.VM
 
             set
             {
-                _isDownloadError = value == Visibility.Visible ? true : false;
+                _isDownloadError = value == Visibility.Visible;
             }
         }
 
@@ -184,14 +184,14 @@ namespace BrisaLio.VM
                 return;
             }
 
-            this.backgroundWorker1.RunWorkerAsync();
+            this.DownloadWorker.RunWorkerAsync();
             isBusy = true;
         }
 
 
-        #region BackGroundWorker1
+        #region DownloadWorker
 
-        private void backgroundWorker1_DoWork(object sender,
+        private void DownloadWorker_DoWork(object sender,
           DoWorkEventArgs e)
         {
             if (!string.IsNullOrEmpty(_localUpdateProgram.ProgramURLPath)
@@ -203,13 +203,13 @@ namespace BrisaLio.VM
                 Uri fileUri = new Uri(fileURL);
                 try
                 {
-                    HttpWebResponse httpWebResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(fileUri)).GetResponse();
+                    HttpWebResponse httpWebResponse = (HttpWebResponse)WebRequest.Create(fileUri).GetResponse();
                     long sourceLength = httpWebResponse.ContentLength;
                     httpWebResponse.Close();
 
                     long curLength = 0;
                     using (WebClient client = new WebClient())
-                    using (Stream source = client.OpenRead(new Uri(fileURL)))
+                    using (Stream source = client.OpenRead(fileUri))
                     using (Stream destination = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         int byteRead = 0;
@@ -219,8 +219,7 @@ namespace BrisaLio.VM
                         {
                             destination.Write(buffer, 0, byteRead);
                             curLength += byteRead;
-                            int percent = (int)((double)curLength / (double)sourceLength * 100);
-                            ProgresBarValue = percent;
+                            ProgresBarValue = (int)((double)curLength / sourceLength * 100);
                         }
                         destination.Close();
                         source.Close();
@@ -246,7 +245,7 @@ namespace BrisaLio.VM
         }
 
 
-        private void backgroundWorker1_RunWorkerCompleted(object sender,
+        private void DownloadWorker_RunWorkerCompleted(object sender,
             RunWorkerCompletedEventArgs e)
         {
             if (e.Error == null)
