@@ -74,8 +74,7 @@ namespace BrisaLio.VM
                     XmlDocument customerXML = new XmlDocument();
                     customerXML.Load(@"CustomerData.xml");
 
-                    XmlNode xml_node = null;
-                    xml_node = customerXML.SelectSingleNode("//CustomerData/Name");
+                    XmlNode xml_node = customerXML.SelectSingleNode("//CustomerData/Name");
                     Cegneve = (xml_node == null)? "":xml_node.InnerText;
 
                     xml_node = customerXML.SelectSingleNode("//CustomerData/Taxnumb");
@@ -166,7 +165,7 @@ namespace BrisaLio.VM
         {
             get 
             {
-                Visibility tempValue = Visibility.Hidden; ;
+                Visibility tempValue = Visibility.Hidden;
                 if (_cegNev != null)
                 {
                     tempValue = String.IsNullOrEmpty(_cegNev) ? Visibility.Hidden : Visibility.Visible;
@@ -616,8 +615,8 @@ namespace BrisaLio.VM
             try
             {
                 HttpWebRequest webRequest = CreateWebRequest();
-                XmlDocument soapEnvelopeXml1 = new XmlDocument();
-                XmlDocument soapEnvelopeXml2 = new XmlDocument();
+                XmlDocument soapRequestXml = new XmlDocument();
+                XmlDocument soapResponseXml = new XmlDocument();
                 FressProgramList = null;
                 MarFrissProgramok = null;
 
@@ -626,7 +625,7 @@ namespace BrisaLio.VM
                 xmlSource += "<Name>" + System.Security.SecurityElement.Escape(Cegneve.Trim()) + "</Name>";
                 xmlSource += "<Taxnumb>" + System.Security.SecurityElement.Escape(Adoszam.Trim()) + "</Taxnumb>";
                 xmlSource += "</CustomerData>";
-                byte[] Born = System.Text.Encoding.UTF8.GetBytes(xmlSource);
+                byte[] xmlBytes = System.Text.Encoding.UTF8.GetBytes(xmlSource);
 
                 string soapSource = "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                 soapSource += "<soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\">";
@@ -634,7 +633,7 @@ namespace BrisaLio.VM
                 soapSource += "<CustomerCanBeUpdated xmlns=\"http://progreg.lumenor.example/Services\">";
                 soapSource += "<CustomerLetter>";
                 soapSource += "<Base64XMLFile>";
-                soapSource += Convert.ToBase64String(Born);
+                soapSource += Convert.ToBase64String(xmlBytes);
                 soapSource += "</Base64XMLFile>";
                 soapSource += "</CustomerLetter>";
                 soapSource += "</CustomerCanBeUpdated>";
@@ -642,10 +641,10 @@ namespace BrisaLio.VM
                 soapSource += "</soap:Envelope>";
 
                 LogText += "-!Folyamat!- Web szerviz kérés küldése a szervernek.\n";
-                soapEnvelopeXml1.LoadXml(soapSource);
+                soapRequestXml.LoadXml(soapSource);
                 using (Stream stream = webRequest.GetRequestStream())
                 {
-                    soapEnvelopeXml1.Save(stream);
+                    soapRequestXml.Save(stream);
                     LogText += "-!Folyamat!- Cég adatok mentése hogy a frissítéskor ne keljen ismét megadni.\n";
                 }
                 LogText += "-!Folyamat!- Web szerviz válaszának elemzése.\n";
@@ -656,19 +655,19 @@ namespace BrisaLio.VM
                     {
                         LogText += "-!Folyamat!- Web szerviz válasza átalakítva.\n";
                         
-                        string resultStr2 = rd.ReadToEnd();
-                        XmlNamespaceManager namespaceManager = new XmlNamespaceManager(soapEnvelopeXml2.NameTable);
+                        string resultStr = rd.ReadToEnd();
+                        XmlNamespaceManager namespaceManager = new XmlNamespaceManager(soapResponseXml.NameTable);
                         namespaceManager.AddNamespace("s", "http://schemas.xmlsoap.org/soap/envelope/");
                         namespaceManager.AddNamespace("x", "http://progreg.lumenor.example/Services");
-                        soapEnvelopeXml2.LoadXml(resultStr2);
+                        soapResponseXml.LoadXml(resultStr);
 
-                        XmlNode errorNode = soapEnvelopeXml2.SelectSingleNode("s:Envelope/s:Body/x:CustomerCanBeUpdatedResponse/x:UpdatedResponse/x:Error", namespaceManager);
+                        XmlNode errorNode = soapResponseXml.SelectSingleNode("s:Envelope/s:Body/x:CustomerCanBeUpdatedResponse/x:UpdatedResponse/x:Error", namespaceManager);
                         if (errorNode != null)
                         {
                             LogText += "-!Folyamat!- Web szerviz válasza hibamentes.\n";
                             if (errorNode.InnerText != "0")
                             {
-                                errorNode = soapEnvelopeXml2.SelectSingleNode("s:Envelope/s:Body/x:CustomerCanBeUpdatedResponse/x:UpdatedResponse/x:ErrorString", namespaceManager);
+                                errorNode = soapResponseXml.SelectSingleNode("s:Envelope/s:Body/x:CustomerCanBeUpdatedResponse/x:UpdatedResponse/x:ErrorString", namespaceManager);
                                 SzovegFolyam = errorNode.InnerText;
                                 LogText += "- !HIBA VAN!-" + String.Format("Web szerviz válasza az alábbi hibaüzenetet adta vissza ({0}).\n", errorNode.InnerText);
                                 if (ErrorEvent != null)
@@ -679,7 +678,7 @@ namespace BrisaLio.VM
                             }
 
                             string nev_server = "";
-                            XmlNodeList elemList = soapEnvelopeXml2.GetElementsByTagName("ProgramList");
+                            XmlNodeList elemList = soapResponseXml.GetElementsByTagName("ProgramList");
                             LogText += "-!Folyamat!- Frissíthető programok listájának össze állítása.\n";
                             foreach (XmlNode node in elemList)
                             {
@@ -703,12 +702,12 @@ namespace BrisaLio.VM
                                         ProgramPath pp = new ProgramPath() { FolderPath = Path.GetDirectoryName(item) };
                                         FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(item);
 
-                                        Version url_version1 = new Version(Path.GetFileName(up.ProgramURLPath).ToUpper().Replace(".ZIP",""));
-                                        Version installed_version1 = new Version(myFileVersionInfo.FileVersion);
+                                        Version url_version = new Version(Path.GetFileName(up.ProgramURLPath).ToUpper().Replace(".ZIP",""));
+                                        Version installed_version = new Version(myFileVersionInfo.FileVersion);
 
-                                        up.ProgramVerzio = installed_version1.ToString();
+                                        up.ProgramVerzio = installed_version.ToString();
                                         // Utolsó zip file neve nagyobb mint a telepített program verziószáma?
-                                        if (url_version1 > installed_version1)
+                                        if (url_version > installed_version)
                                         {
                                             up.ProgramPaths.Add(pp);
                                             LogText += "-!Folyamat!- " + String.Format("A {0} program utvonalának megkeresése a megadott meghajtón.\n", up.ProgramName);
