@@ -28,11 +28,6 @@ namespace BrisaLio
                 ((VM.BrisaLioViewModel)this.DataContext).ErrorEvent += MainWindow_ErrorEvent;
                 ((VM.BrisaLioViewModel)this.DataContext).MessageBoxEvent += MainWindow_MessageBoxEvent;
 
-                foreach (var t in PageFrame.Items)
-                {
-                    TabItem page = (TabItem)t;
-                }
-
                 if (SystemParameters.VirtualScreenLeft == SystemParameters.WorkArea.Left)
                 {
                     var s = System.Windows.Forms.Screen.AllScreens.Where(screen => !screen.Primary).FirstOrDefault();
@@ -62,12 +57,12 @@ namespace BrisaLio
 
         private void MainWindow_MessageBoxEvent(object sender, string e)
         {
-            MessageBox.Show(e.ToString(), "Üzenet", MessageBoxButton.OK, MessageBoxImage.Information);
+            MessageBox.Show(e, "Üzenet", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         private void MainWindow_ErrorEvent(object sender, string e)
         {
-            MessageBox.Show(e.ToString(), "Üzenet", MessageBoxButton.OK, MessageBoxImage.Error);
+            MessageBox.Show(e, "Üzenet", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         /// <summary>
@@ -100,9 +95,7 @@ namespace BrisaLio
         /// <param name="FileName"></param>
         private void DownFileViewEx_Finished(string FileName)
         {
-            string lprognev = "";
-            lprognev = FileName;
-            lprognev = lprognev.Replace(".zip", "");
+            string lprognev = FileName.Replace(".zip", "");
 
             if (((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramName == lprognev).FirstOrDefault() != null)
             {
@@ -146,7 +139,7 @@ namespace BrisaLio
         private void ZipFileViewEx_Finished(string ZipedFolderPath)
         {
             int _ossz = 0;
-            int _ossz1 = 0;
+            int _kesz = 0;
             foreach (UpdatedProgram prognev in ((VM.BrisaLioViewModel)this.DataContext).FressProgramList)
             {
                 foreach (ProgramPath p in prognev.ProgramPaths)
@@ -158,12 +151,12 @@ namespace BrisaLio
                     }
                     if (p.Zip)
                     {
-                        _ossz1 += 1;
+                        _kesz += 1;
                     }
                 }
             }
 
-            if (_ossz == _ossz1)
+            if (_ossz == _kesz)
             {
                 MainWindow_StartUnZiping();
             }
@@ -204,7 +197,7 @@ namespace BrisaLio
 		private void UnZipFileViewEx_Finished(string FolderPath)
         {
             int _ossz = 0;
-            int _ossz1 = 0;
+            int _kesz = 0;
             foreach (UpdatedProgram prognev in ((VM.BrisaLioViewModel)this.DataContext).FressProgramList)
             {
                 foreach (ProgramPath p in prognev.ProgramPaths)
@@ -216,11 +209,11 @@ namespace BrisaLio
                     }
                     if (p.UnZip)
                     {
-                        _ossz1 += 1;
+                        _kesz += 1;
                     }
                 }
             }
-            if (_ossz == _ossz1)
+            if (_ossz == _kesz)
             {
                 MainWindow_StartRunAppLications();
             }
@@ -273,7 +266,7 @@ namespace BrisaLio
 
         private void letolt_ErrorEven(object sender, EventArgs e)
         {
-            var asd = ((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramExeName == "Invoice");
+            var invoicePrograms = ((VM.BrisaLioViewModel)this.DataContext).FressProgramList.Where(elem => elem.ProgramExeName == "Invoice");
         }
 
         private void TextBox_GotFocus(object sender, RoutedEventArgs e)

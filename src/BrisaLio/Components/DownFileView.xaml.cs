@@ -57,7 +57,7 @@ namespace FastDown.Components
             set
             {
                 label_percent.Content = (value + "%");
-                progressBar_percent.Value = (double)value;
+                progressBar_percent.Value = value;
             }
         }
         public bool _UserPressButtonFinis { get; set; }

@@ -5,7 +5,6 @@ namespace BrisaLio.VM
 {
     public class RelayCommandClass : ICommand
     {
-        private Action<object> action;
         private readonly Action<object> _execute;
         private readonly Predicate<object> _canExecute;
 
